@@ -35,9 +35,7 @@ public class GLogTests : IDisposable
 
     public void Dispose()
     {
-        Application.logMessageReceived -= OnConsole;
-        GLog.Destroy();
-        GLog.print = true;
+        FreshAgent();
     }
 
     private void OnConsole(string message, string stackTrace, LogType type)
