@@ -12,11 +12,6 @@ namespace UnityEngine
         Exception,
     }
 
-    public enum RuntimePlatform
-    {
-        WindowsEditor,
-    }
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -37,9 +32,9 @@ namespace UnityEngine
         /// <summary>
         /// The stand-in plays the editor.
         /// </summary>
-        public static RuntimePlatform platform
+        public static bool isEditor
         {
-            get { return RuntimePlatform.WindowsEditor; }
+            get { return true; }
         }
 
         internal static void Report(string condition, string stackTrace, LogType type)

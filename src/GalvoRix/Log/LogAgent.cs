@@ -148,7 +148,7 @@ namespace GalvoRix.Log
                 {
                     return;
                 }
-                Instance.m_fileStream.WriteLine("============out log time=========={0}=======================", DateTime.Now.ToString("hh:mm:ss"));
+                Instance.m_fileStream.WriteLine("============out log time=========={0}=======================", DateTime.Now.ToString("HH:mm:ss"));
                 Instance.m_fileStream.WriteLine(sOutPut);
                 Instance.m_fileStream.Flush();
             }
@@ -169,6 +169,10 @@ namespace GalvoRix.Log
         /// </summary>
         public static void Init(uint[] initAttr, bool isFileRight, bool isConsoleRight, bool isToServerRight)
         { 
+            if (!isFileRight)
+            {
+                Instance.CloseFileStream();
+            }
             IsFileRight = isFileRight;
             IsConsoleRight = isConsoleRight;
             IsToServerRight = isToServerRight;
@@ -179,10 +183,6 @@ namespace GalvoRix.Log
             for (int i = 0, imax = initAttr.Length; i < imax; i++)
             {
                 Instance.m_logOutput[i] = initAttr[i];
-            }
-            if (!IsFileRight)
-            {
-                Instance.CloseFileStream();
             }
 
         }
@@ -205,9 +205,8 @@ namespace GalvoRix.Log
         }
         private LogAgent()
         {
-            // Every platform value above WindowsEditor counts as a non-editor runtime, where
-            // console output is disabled in CheckOutput.
-            IsRuntimeNoEditor = (int)Application.platform > (int)RuntimePlatform.WindowsEditor;
+            // Outside the editor, console output is disabled in CheckOutput.
+            IsRuntimeNoEditor = !Application.isEditor;
             for (int i = 0, imax = _gLogTypeStr.Length; i < imax; i++)
             {
                 _gLogTypeStr[i] = ((GLogType)i).ToString();
@@ -246,7 +245,7 @@ namespace GalvoRix.Log
                 }
                 // Editor platforms get one file per session, with seconds in the name; other
                 // platforms append to one file per day.
-                if ((int)Application.platform <= (int)RuntimePlatform.WindowsEditor)
+                if (Application.isEditor)
                 {
                     string logFilePath = path + "Game_"+ DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".log";
                     UnityEngine.Debug.Log(logFilePath);
@@ -319,7 +318,7 @@ namespace GalvoRix.Log
         /// </summary>
         private string GetMsg(string logTypeStr, string msg, params object[] objs)
         {
-            contentSB.Append(DateTime.Now.ToString("hh:mm:ss"));
+            contentSB.Append(DateTime.Now.ToString("HH:mm:ss"));
             contentSB.Append("  [" + logTypeStr + "  ]");
             contentSB.Append(msg);
             for (int i = 0; i < objs.Length; i++)
