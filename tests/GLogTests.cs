@@ -68,7 +68,6 @@ public class GLogTests : IDisposable
         return console.Any(c => c.type != LogType.Exception && c.msg.Contains(text));
     }
 
-    // Job 1
     [Fact]
     public void EntriesReachTheConsoleInColourWithTheirLogType()
     {
@@ -90,7 +89,6 @@ public class GLogTests : IDisposable
         Assert.Equal((LogType.Error, true), (lines[5].type, lines[5].msg.StartsWith("<color=#FF6A6A>")));
     }
 
-    // Job 2
     [Fact]
     public void TickAndDestroyWriteEntriesToTheLogFile()
     {
@@ -135,7 +133,6 @@ public class GLogTests : IDisposable
         Assert.Single(Directory.GetFiles(LogDir));
     }
 
-    // Job 3
     [Fact]
     public void CallbacksFollowTheLifecycleAndServerEntriesCarryTheConsoleFlag()
     {
@@ -164,7 +161,6 @@ public class GLogTests : IDisposable
         Assert.DoesNotContain(mark, LogFiles());
     }
 
-    // Job 4
     [Fact]
     public void EngineExceptionBecomesUnityExceptionInFileAndServerNotOnConsole()
     {
@@ -188,7 +184,6 @@ public class GLogTests : IDisposable
         Assert.False(OnConsoleShown(mark));
     }
 
-    // Job 5
     [Fact]
     public void InitListsChooseTheOutputsOfEachType()
     {
@@ -226,7 +221,6 @@ public class GLogTests : IDisposable
         Assert.False(OnConsoleShown("again" + mark));
     }
 
-    // Job 6
     [Fact]
     public void PrintFalseSilencesEveryOutput()
     {
