@@ -183,11 +183,11 @@ public class GLog
         {
             logAttr[i] = (uint)LogOutput.None;
         }
-        bool isFileRight =  AddToLogAtrr(LogOutput.File, logAttr, gameLogFile);
+        bool isFileRight =  AddToLogAttr(LogOutput.File, logAttr, gameLogFile);
         // UnityException is skipped for the console, which keeps engine exceptions from being
         // echoed back into the engine log.
-        bool isConsoleRight =  AddToLogAtrr(LogOutput.Console, logAttr,  gameLogConsole, GLogType.UnityException.ToString());
-        bool isToServerRight =  AddToLogAtrr(LogOutput.ToServer, logAttr,  gameLogToServer);
+        bool isConsoleRight =  AddToLogAttr(LogOutput.Console, logAttr,  gameLogConsole, GLogType.UnityException.ToString());
+        bool isToServerRight =  AddToLogAttr(LogOutput.ToServer, logAttr,  gameLogToServer);
         LogAgent.Init(logAttr, isFileRight, isConsoleRight, isToServerRight);
         if (GameLogCB != null)
         {
@@ -196,7 +196,7 @@ public class GLog
     }
 
     #region readerDatasFromTbfile
-    private static bool AddToLogAtrr(LogOutput logOutput, uint[] list, string str,string ignoreObjs="")
+    private static bool AddToLogAttr(LogOutput logOutput, uint[] list, string str,string ignoreObjs="")
     {
         // A null str passes this check and then throws on Split.
         if (!string.IsNullOrEmpty(str) && str== "-1" )
