@@ -49,7 +49,7 @@ public class GLog
 		"<color=#FFFF00>", // yellow 
 		"<color=#A0522D>", // brown
 		"<color=#FF6A6A>", // lightred
-		"<color=#8E388E>", // pur ple 
+		"<color=#8E388E>", // purple 
 		"<color=#9400D3>" // bright purple 
     };
 
@@ -126,7 +126,7 @@ public class GLog
         }
         // Only Exception entries are forwarded, and UnityException sends nothing to the console,
         // so logging from here does not loop back through the engine log.
-        Application.logMessageReceived += OnUnityLog; ;
+        Application.logMessageReceived += OnUnityLog;
         GameLogCB = gameLogCB;
         GameLogCB.OnAwake();
         LogAgent.ToServerCallBack = GameLogCB.OnCallLogToServer;
